@@ -8,16 +8,13 @@ using Eto.Forms;
 using Rhino.Input;
 using Rhino.Geometry;
 using Rhino.Display;
-using Rhino.Collections;
 using System;
 using System.Collections.Generic;
 using Cephalopod.CamLens;
-using Cephalopod.Dialogs;
+using Cephalopod.Form;
 using Cephalopod.Presets;
 using Cephalopod.Sections;
 using System.Runtime.InteropServices;
-using Rhino.Render;
-using Rhino.ApplicationSettings;
 using System.Linq;
 
 namespace Cephalopod
@@ -194,7 +191,7 @@ namespace Cephalopod
                             FormSections sectionPanel = PanelManager.GetPanel<FormSections>() as FormSections;
                             if (sectionPanel != null)
                             {
-                                sectionPanel.SendDraftingPlaneToWebview(clipObj);
+                                sectionPanel.SendClippingPlaneToWebview(clipObj);
                             }
 
                             FilmViewport.Instance.UpdateClippingPlanes(FilmViewport.Instance.SelectedRhinoView.ActiveViewport);
@@ -205,7 +202,7 @@ namespace Cephalopod
                             FormSections sectionPanel2 = PanelManager.GetPanel<FormSections>() as FormSections;
                             if (sectionPanel2 != null)
                             {
-                                sectionPanel2.SendSectionStateToWebview(clipObj, shouldBeEnabled);
+                                sectionPanel2.SendClippingPlaneStateToWebview(clipObj, shouldBeEnabled);
                             }
                         }
                     }
@@ -224,7 +221,7 @@ namespace Cephalopod
                                 FormSections sectionPanel2 = PanelManager.GetPanel<FormSections>() as FormSections;
                                 if (sectionPanel2 != null)
                                 {
-                                    sectionPanel2.SendSectionStateToWebview(c, !shouldBeEnabled);
+                                    sectionPanel2.SendClippingPlaneStateToWebview(c, !shouldBeEnabled);
                                 }
                             }
                         }
@@ -235,7 +232,7 @@ namespace Cephalopod
                             SectionsTable.Instance.SetDepth(((ModelComponent)clipObj).Id, clipObj.ClippingPlaneGeometry.PlaneDepth);
                             FormSections sectionPanel3 = PanelManager.GetPanel<FormSections>() as FormSections;
                             if (sectionPanel3 != null)
-                                sectionPanel3.SendSectionDepthToWebview(clipObj, clipObj.ClippingPlaneGeometry.PlaneDepth);
+                                sectionPanel3.SendClippingPlaneDepthToWebview(clipObj, clipObj.ClippingPlaneGeometry.PlaneDepth);
                         }
                     }
                 }
@@ -268,7 +265,7 @@ namespace Cephalopod
                             FormSections sectionPanel = PanelManager.GetPanel<FormSections>() as FormSections;
                             if (removed && sectionPanel != null)
                             {
-                                sectionPanel.RemoveDraftingPlaneFromWebview(clipObj);
+                                sectionPanel.RemoveClippingPlaneFromWebview(clipObj);
                             }
                         }
                     }
@@ -312,7 +309,7 @@ namespace Cephalopod
                         //if we have a panel, send the clipping plane info to the webview
                         if (sectionPanel != null)
                         {
-                            sectionPanel.SendSectionNameToWebview(sectionGuid, oldName);
+                            sectionPanel.SendClippingPlaneNameToWebview(sectionGuid, oldName);
                         }
                     }
                 }
@@ -332,19 +329,19 @@ namespace Cephalopod
             //Check Viewport Type to see if it should be added to Lensing interface or disabled
             switch (ViewToUpdateWith.ActiveViewport.ViewportType)
             {
-                case ViewportType.Model:
+                case ViewportType.StandardModelingViewport:
                     RhinoApp.WriteLine("Model View");
                     FilmViewport.Instance.SelectedRhinoView = ViewToUpdateWith;
                     UpdateSectionsPanelOnChangeView(false);
                     UpdateCamLensPanelOnChangeView();
                     break;
-                case ViewportType.PageViewMain:
+                case ViewportType.PageViewMainViewport:
                     RhinoApp.WriteLine("Layout View");
                     FilmViewport.Instance.SelectedRhinoView = ViewToUpdateWith; 
                     UpdateSectionsPanelOnChangeView(true);
                     SetCamLensPanelToDisabledView("Layout View");
                     break;
-                case ViewportType.Detail:
+                case ViewportType.DetailViewport:
                     RhinoApp.WriteLine("Detail View");
                     FilmViewport.Instance.SelectedRhinoView = ViewToUpdateWith;
                     UpdateSectionsPanelOnChangeView(false);
@@ -367,7 +364,7 @@ namespace Cephalopod
                 return;
 
             //if this page isn't loaded
-            if(lensingInterface.CurrentLensingInterfaceState != FormCamLens.LensingInterfaceStates.Main) 
+            if(lensingInterface.CurrentLensingInterfaceState != FormCamLens.LensingInterfaceStates.Lensing) 
             {
                 lensingInterface.LoadLensingInterface();
             }
@@ -433,7 +430,7 @@ namespace Cephalopod
                 foreach(ClippingPlaneObject c in objs)
                 {
                     bool shouldBeEnabled = CheckSelectedViewportForClip(c);
-                    sectionsPanel.SendSectionStateToWebview(c,shouldBeEnabled);
+                    sectionsPanel.SendClippingPlaneStateToWebview(c,shouldBeEnabled);
                 }
             }
             

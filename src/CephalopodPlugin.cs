@@ -6,7 +6,7 @@ using Rhino.PlugIns;
 using Rhino.Display;
 using Eto.Forms;
 using Cephalopod.CamLens;
-using Cephalopod.Dialogs;
+using Cephalopod.Form;
 using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 using Cephalopod.Presets;

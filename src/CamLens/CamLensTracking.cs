@@ -1,6 +1,5 @@
 using System;
 using Rhino;
-using Rhino.Collections;
 using Rhino.Commands;
 using Rhino.Display;
 using Rhino.Geometry;
@@ -8,8 +7,6 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Eto.Forms;
 using Rhino.UI;
-using Rhino.Render;
-using Rhino.Render.ChangeQueue;
 using Cephalopod.Form;
 
 namespace Cephalopod.CamLens
@@ -113,7 +110,7 @@ namespace Cephalopod.CamLens
                 {
                     // A gate not in the list is replaced by a matching listed gate when one
                     // exists.
-                    FilmGate? matchedGate = FilmGate.GetMatchingFilmGate(value);
+                    FilmGate? matchedGate = FilmGate.GetMatchingFilmGate(value, false, false);
                     if(matchedGate is not null)
                     {
                         _desiredfilmgate = matchedGate;

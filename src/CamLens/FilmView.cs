@@ -5,7 +5,6 @@ using Rhino.Input;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Text.Json;
 using static System.Math;
 
 namespace Cephalopod.CamLens
@@ -119,12 +118,12 @@ namespace Cephalopod.CamLens
 
             WrappedMainViewportID = baseView.MainViewport.Id;
 
-            if (baseView.MainViewport.ViewportType == ViewportType.Layout)
+            if (baseView.MainViewport.ViewportType == ViewportType.PageViewMainViewport)
             {
                 IsLayout = true;
             }
 
-            if (baseView.MainViewport.ViewportType == ViewportType.ViewportType3d)
+            if (baseView.MainViewport.ViewportType == ViewportType.StandardModelingViewport)
             {
 
                 // ViewportFilmgate is still null here, so MakeConvertedLensFromRhinolens returns 0

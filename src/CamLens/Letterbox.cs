@@ -35,7 +35,7 @@ namespace Cephalopod.CamLens
 
 
             // Only 3d model views get overlays; layout pages and other viewport types are skipped.
-            if (e.Display.Viewport != null && e.Display.Viewport.ViewportType == ViewportType.ViewportType3d)
+            if (e.Display.Viewport != null && e.Display.Viewport.ViewportType == ViewportType.StandardModelingViewport)
             {
                 base.DrawForeground(e);
 
@@ -44,7 +44,7 @@ namespace Cephalopod.CamLens
                 bool hasAspectRatio = false;
 
                 // Views never registered in AllFilmViews get no bars, button or lens label.
-                if (e.Display.Viewport != null && e.Viewport.ViewportType == ViewportType.ViewportType3d && FilmView.AllFilmViews.TryGetValue(e.Display.Viewport.Id, out FilmView match))
+                if (e.Display.Viewport != null && e.Viewport.ViewportType == ViewportType.StandardModelingViewport && FilmView.AllFilmViews.TryGetValue(e.Display.Viewport.Id, out FilmView match))
                 {
 
 

@@ -22,9 +22,9 @@ namespace Cephalopod.CamLens
         public  double ConvertedLensLength {get; set;}
 
 
-        private bool IsPerspective {get;set;}
-        private bool IsParallel {get;set;}
-        private bool IsTwoPointPerspective {get; set;}
+        public bool IsPerspective {get;set;}
+        public bool IsParallel {get;set;}
+        public bool IsTwoPointPerspective {get; set;}
 
         public Point3d CameraPosition{get; set;}
         public Point3d CameraTarget{get; set;}
@@ -75,6 +75,21 @@ namespace Cephalopod.CamLens
             CameraUp = savedview.CameraUp;
             CameraDirection = savedview.CameraDirection;
           
+        }
+
+        /// <summary>
+        /// Takes the view's camera and projection again, with the new lens length.
+        /// </summary>
+        public void UpdateSavedView( RhinoView viewtosave, double lenslength)
+        {
+            ConvertedLensLength = lenslength;
+            IsPerspective = viewtosave.ActiveViewport.IsPerspectiveProjection;
+            IsParallel = viewtosave.ActiveViewport.IsParallelProjection;
+            IsTwoPointPerspective = viewtosave.ActiveViewport.IsTwoPointPerspectiveProjection;
+            CameraPosition = viewtosave.ActiveViewport.CameraLocation;
+            CameraTarget = viewtosave.ActiveViewport.CameraTarget;
+            CameraUp = viewtosave.ActiveViewport.CameraUp;
+            CameraDirection = viewtosave.ActiveViewport.CameraDirection;
         }
 
         public static  SavedView GetSavedViewFromID(Guid guid)

@@ -1,8 +1,6 @@
 using Rhino;
-using Rhino.ApplicationSettings;
 using Rhino.Commands;
 using Rhino.UI;
-using Rhino.UI.Controls;
 using Eto.Forms;
 using Cephalopod.Form;
 using Cephalopod.Properties;

@@ -4,7 +4,7 @@ using Rhino.DocObjects;
 using Rhino.PlugIns;
 using Rhino.UI;
 using System;
-using Cephalopod.Dialogs;
+using Cephalopod.Form;
 using Resources=Cephalopod.Properties.Resources;
 
 

@@ -14,6 +14,7 @@ using Rhino.Input.Custom;
 using Rhino.Input;
 using Rhino.DocObjects;
 using Cephalopod.CamLens;
+using Cephalopod.Form;
 using Rhino.Display;
 
 namespace Cephalopod.Dialogs

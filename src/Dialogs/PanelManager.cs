@@ -1,8 +1,8 @@
 using Eto.Forms;
-using Rhino.UI.Controls;
 using Rhino.UI;
 using Rhino;
 using System;
+using Cephalopod.Form;
 
 namespace Cephalopod.Dialogs
 {

@@ -12,6 +12,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Cephalopod.Dialogs;
 using Cephalopod.CamLens;
+using Cephalopod.Form;
 using System.Linq;
 
 namespace Cephalopod.Dialogs
@@ -131,7 +132,7 @@ namespace Cephalopod.Dialogs
                 Panel panel = PanelManager.GetPanel<FormSections>();
                 if ( panel is FormSections ){
                     FormSections formSections =panel as FormSections;
-                    formSections.SendSectionStateToWebview( clippingplane,  instateInGui );
+                    formSections.SendClippingPlaneStateToWebview( clippingplane,  instateInGui );
                 }
             } else {
                 RhinoApp.WriteLine("Can Only Apply Clipping Planes to Modeling Views or Detail Views");

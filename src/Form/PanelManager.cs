@@ -2,8 +2,6 @@ using Cephalopod.CamLens;
 using Cephalopod.Presets;
 using Cephalopod.Sections;
 using Eto.Forms;
-using EtoEmbeddedBrowser;
-using EtoEmbeddedBrowser.Events;
 using Microsoft.Win32;
 using Rhino;
 using Rhino.UI;

@@ -1,5 +1,4 @@
 using Cephalopod.CamLens;
-using Cephalopod.Finds;
 using Cephalopod.Presets;
 using Cephalopod.Sections;
 using Eto.Forms;

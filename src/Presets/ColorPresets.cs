@@ -2,7 +2,6 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace Cephalopod.Presets
 {
-    using Rhino.Geometry.Intersect;
     using Color = System.Drawing.Color;
     /// <summary>
     /// Process-wide palette. The colours are static, so they are ready before Instance is first

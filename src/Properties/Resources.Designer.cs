@@ -62,5 +62,12 @@ namespace Cephalopod.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+        
+        internal static System.Drawing.Icon Cephalopod_Sections_Icon {
+            get {
+                object obj = ResourceManager.GetObject("Cephalopod_Sections_Icon", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
     }
 }
