@@ -221,7 +221,7 @@ namespace Cephalopod
                                 FormSections sectionPanel2 = PanelManager.GetPanel<FormSections>() as FormSections;
                                 if (sectionPanel2 != null)
                                 {
-                                    sectionPanel2.SendClippingPlaneStateToWebview(c, !shouldBeEnabled);
+                                    sectionPanel2.SendClippingPlaneStateToWebview(c, shouldBeEnabled);
                                 }
                             }
                         }
@@ -326,6 +326,13 @@ namespace Cephalopod
             //had a crash here where view to update with was null sometimes. Idk - happening when moving plugin window maybe - lets do a dirty null check
             if (ViewToUpdateWith == null) { return; }
 
+            //the view gets its film view once, a known one is refreshed, and the active film view follows
+            if (FilmView.AllFilmViews.TryGetValue(ViewToUpdateWith.MainViewport.Id, out FilmView filmView))
+                filmView.UpdateFilmViewFromViewport();
+            else
+                _ = new FilmView(ViewToUpdateWith);
+            CamLensTracking.Instance.UpdateActiveFilmView();
+
             //Check Viewport Type to see if it should be added to Lensing interface or disabled
             switch (ViewToUpdateWith.ActiveViewport.ViewportType)
             {
@@ -395,9 +402,9 @@ namespace Cephalopod
             {
                 double camLensLength = currRhinoView.ActiveViewport.Camera35mmLensLength;
                 double convertedLens = FilmViewport.Instance.MakeConvertedLensFromRhinolens(camLensLength, currRhinoView);
-                if (convertedLens != CamLensPresets.Instance.CurrentLensLength)
+                if (convertedLens != CamLensTracking.Instance.DesiredLensLength)
                 {
-                    CamLensPresets.Instance.CurrentLensLength = convertedLens;
+                    CamLensTracking.Instance.DesiredLensLength = convertedLens;
                     lensingInterface.SendLensLengthToWebview(convertedLens);
                 }
             }

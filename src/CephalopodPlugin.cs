@@ -43,6 +43,10 @@ namespace Cephalopod
             //create the clipping planes
             SectionsTable test = SectionsTable.Instance;
 
+            //create the presets before the lens tracking reads them, then switch the letterbox conduit on
+            CamLensPresets presets = CamLensPresets.Instance;
+            CamLensTracking.Instance.ToggleLetterboxConduit();
+
             //initialize listeners for new clipping planes
             CephalopodListeners listeners = CephalopodListeners.Instance;
             
@@ -120,7 +124,7 @@ namespace Cephalopod
             if(matching is not null)
             {
                 RhinoApp.WriteLine("Stored Film Gate: " + storedFG.Name);
-                CamLensPresets.Instance.CurrentFilmGate = matching;
+                CamLensTracking.Instance.DesiredFilmGate = matching;
             }
         }
 
@@ -150,7 +154,7 @@ namespace Cephalopod
         private void OnCloseDocument(object sender, DocumentEventArgs e)
         {
             bool clearedSaved = SavedView.ClearSavedViews();
-            CamLensPresets.Instance.ResetFilmGateToDefault();
+            CamLensTracking.Instance.ResetFilmGateToDefault();
 
             SectionsTable.Instance.ClearTable();
         }
@@ -185,7 +189,7 @@ namespace Cephalopod
 
         public CephalopodPluginData()
         {
-            this.currFilmgate = CamLensPresets.Instance.CurrentFilmGate;
+            this.currFilmgate = CamLensTracking.Instance.DesiredFilmGate;
             this.savedViews = SavedView.GetAllSavedViews();
         }
     }

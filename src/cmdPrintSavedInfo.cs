@@ -31,8 +31,8 @@ namespace Cephalopod
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            String lens = CamLensPresets.Instance.CurrentLensLength.ToString();
-            FilmGate fg = CamLensPresets.Instance.CurrentFilmGate;
+            String lens = CamLensTracking.Instance.DesiredLensLength.ToString();
+            FilmGate fg = CamLensTracking.Instance.DesiredFilmGate;
             string[] filmgateNames = FilmGate.GetAllFilmGates().Select(gate => gate.Name).ToArray();
             RhinoApp.WriteLine($"Film Gate: {fg.Name} (W:{fg.Width} H:{fg.Height}); Lens: {lens}");
             return Result.Success;

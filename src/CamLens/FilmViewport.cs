@@ -161,7 +161,7 @@ namespace Cephalopod.CamLens
         public double MakeConvertedLensFromRhinolens(double rhinolens, RhinoView viewtoupdate)
         {
           
-            FilmGate currentFilmGate = CamLensPresets.Instance.CurrentFilmGate;
+            FilmGate currentFilmGate = CamLensTracking.Instance.DesiredFilmGate;
             if (SelectedViewportFilmgate!= null  && currentFilmGate !=null){
                 // Converts a Rhino 35mm lens to the chosen camera: a 36 mm viewport gate and a 24
                 // mm camera gate give a factor of 1.5, so 75 becomes 50. Returns 0 if either gate
@@ -175,7 +175,7 @@ namespace Cephalopod.CamLens
 
         public double MakeRhinoLensFromConvertedLens(double desiredLens, RhinoView viewtoupdate)    {
               // This is the the unadjusted lens length
-              FilmGate currentFilmGate = CamLensPresets.Instance.CurrentFilmGate;
+              FilmGate currentFilmGate = CamLensTracking.Instance.DesiredFilmGate;
               
               FilmGate viewportfilmgate;
               double filmgateFactor;

@@ -157,9 +157,10 @@ namespace Cephalopod.Form
             // Get the active clipping planes for the viewport, Loop through them if any clipping guids are returned, if this clipping plane guid is in there put that
             bool clippingplaneIsActive = false;
 
-            // A plane counts as active only if the active viewport's film view lists its id.
-            if(FilmView.AllFilmViews.TryGetValue(RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID, out FilmView? fv)){
-                var clippingplaneguids = fv.ViewportClippingPlaneGuids.ToArray();
+            // A plane counts as active only if it clips the active viewport, as FilmViewport keeps it.
+            FilmViewport.Instance.UpdateClippingPlanes(RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport);
+            {
+                var clippingplaneguids = FilmViewport.Instance.ViewClippingPlaneGuids;
                 if (clippingplaneguids.Length > 0)
                 {
                     if (clippingplaneguids.Contains(clippingPlane.Id))
