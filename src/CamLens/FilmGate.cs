@@ -197,7 +197,8 @@ namespace Cephalopod.CamLens
         private static void  RemoveSavedFilmGate( FilmGate gatetoremove)
         {
             Guid gateguid = gatetoremove.Id;
-            if ( AllGates.ContainsKey(gateguid) ){
+            // Only this very instance is removed: a gate read back from a file shares its Id with the listed one.
+            if ( AllGates.ContainsKey(gateguid) && AllGates[gateguid] == gatetoremove ){
                 AllGates.Remove(gateguid);
             }
         }
