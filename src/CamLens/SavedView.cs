@@ -46,13 +46,7 @@ namespace Cephalopod.CamLens
             ConvertedLensLength = lenslength;
             if ( viewtosave != null)
            {
-            IsPerspective = viewtosave.ActiveViewport.IsPerspectiveProjection; 
-            IsParallel = viewtosave.ActiveViewport.IsParallelProjection;
-            IsTwoPointPerspective = viewtosave.ActiveViewport.IsTwoPointPerspectiveProjection;
-            CameraPosition = viewtosave.ActiveViewport.CameraLocation;
-            CameraTarget = viewtosave.ActiveViewport.CameraTarget;
-            CameraUp = viewtosave.ActiveViewport.CameraUp;
-            CameraDirection = viewtosave.ActiveViewport.CameraDirection;
+            UpdateSavedView(viewtosave, lenslength);
            }  
         }
      /// <summary>
@@ -83,7 +77,7 @@ namespace Cephalopod.CamLens
         public void UpdateSavedView( RhinoView viewtosave, double lenslength)
         {
             ConvertedLensLength = lenslength;
-            IsPerspective = viewtosave.ActiveViewport.IsPerspectiveProjection;
+            IsPerspective = viewtosave.ActiveViewport.IsPerspectiveProjection; 
             IsParallel = viewtosave.ActiveViewport.IsParallelProjection;
             IsTwoPointPerspective = viewtosave.ActiveViewport.IsTwoPointPerspectiveProjection;
             CameraPosition = viewtosave.ActiveViewport.CameraLocation;

@@ -23,5 +23,12 @@ namespace Cephalopod.Tests
             Assert.True(rhino.Eval(() => Panels.GetPanel(FormSections.PanelId, RhinoDoc.ActiveDoc) is FormSections));
             Assert.Equal(2, rhino.Eval(() => Panels.GetOpenPanelIds().Length));
         }
+
+        [Fact]
+        public void HostReadsCommandLinesUntilExit()
+        {
+            var rhino = Session.Start();
+            Assert.Equal("Unknown command: Frobnicate", rhino.Run("Frobnicate", "Exit", "CephPrintClippingPlanes").Trim());
+        }
     }
 }
