@@ -60,6 +60,28 @@ namespace Cephalopod.Tests
         }
 
         [Fact]
+        public void DataOfAnotherChunkVersionIsNotLoaded()
+        {
+            // A file in the stand-in's format whose Cephalopod chunk says version 2.0.
+            string file = TempFile();
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write("RhinoStandIn3dm");
+                writer.Write(0);
+                writer.Write(1);
+                writer.Write(typeof(CephalopodPlugin).GUID.ToString());
+                writer.Write(8);
+                writer.Write(2);
+                writer.Write(0);
+            }
+            var rhino = Session.Start();
+            string output = rhino.Run("Open " + file);
+            Assert.Contains("Reading Cephalopod Saved Data", output);
+            Assert.DoesNotContain("Stored Film Gate", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+
+        [Fact]
         public void DefaultsSavedComeBackAsDefaults()
         {
             string file = TempFile();
