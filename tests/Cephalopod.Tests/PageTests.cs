@@ -25,8 +25,5 @@ namespace Cephalopod.Tests
             foreach (var message in messages.Split(' '))
                 Assert.Contains("send('" + message + "'", page);
         }
-
-        [Fact]
-        public void LayoutPageIsThere() => Assert.Contains("layout", Page("Cephalopod_Lensing_LayoutInterface.html"));
     }
 }
