@@ -27,7 +27,7 @@ namespace Rhino.DocObjects
     public class ModelComponent
     {
         public Guid Id { get; internal set; } = Guid.NewGuid();
-        public virtual string Name { get; set; }
+        public virtual string Name { get; }
     }
 
     public abstract class RhinoObject : ModelComponent
@@ -49,7 +49,7 @@ namespace Rhino.DocObjects
             set => _pending = value.Duplicate();
         }
 
-        public override string Name { get => _committed.Name; set { Attributes.Name = value; CommitChanges(); } }
+        public override string Name => _committed.Name;
 
         internal void SetCommittedAttributes(ObjectAttributes attributes) { _committed = attributes; _pending = null; }
 
@@ -152,7 +152,6 @@ namespace Rhino.DocObjects
         readonly RhinoObject _object;
         public ObjRef(RhinoObject rhinoObject) { _object = rhinoObject; }
         public RhinoObject Object() => _object;
-        public Guid ObjectId => _object.Id;
     }
 
     public class ObjectEnumeratorSettings
@@ -170,7 +169,6 @@ namespace Rhino.DocObjects
     {
         public RhinoObjectEventArgs(RhinoObject obj) { TheObject = obj; }
         public RhinoObject TheObject { get; }
-        public Guid ObjectId => TheObject.Id;
     }
 
     public class RhinoReplaceObjectEventArgs : EventArgs
@@ -178,7 +176,6 @@ namespace Rhino.DocObjects
         public RhinoReplaceObjectEventArgs(RhinoObject oldObject, RhinoObject newObject) { OldRhinoObject = oldObject; NewRhinoObject = newObject; }
         public RhinoObject OldRhinoObject { get; }
         public RhinoObject NewRhinoObject { get; }
-        public Guid ObjectId => NewRhinoObject.Id;
     }
 
     public class RhinoModifyObjectAttributesEventArgs : EventArgs

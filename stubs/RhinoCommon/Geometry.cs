@@ -25,8 +25,6 @@ namespace Rhino.Geometry
             X = x; Y = y; Z = z;
         }
 
-        public double DistanceTo(Point3d other) => (this - other).Length;
-
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -106,8 +104,6 @@ namespace Rhino.Geometry
         public Vector3d Normal => ZAxis;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
-        public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
-        public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
 
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
 

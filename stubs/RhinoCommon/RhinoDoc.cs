@@ -75,9 +75,7 @@ namespace Rhino
 
     public class DocumentOpenEventArgs : DocumentEventArgs
     {
-        public DocumentOpenEventArgs(RhinoDoc doc, string fileName, bool merge) : base(doc) { FileName = fileName; Merge = merge; }
-        public string FileName { get; }
-        public bool Merge { get; }
+        public DocumentOpenEventArgs(RhinoDoc doc) : base(doc) { }
     }
 
     public class RhinoDoc
@@ -120,7 +118,7 @@ namespace Rhino
         public static RhinoDoc Create(string modelTemplateFileName)
         {
             var doc = StartNew();
-            FinishOpen(doc, "");
+            FinishOpen(doc);
             return doc;
         }
 
@@ -129,7 +127,7 @@ namespace Rhino
             wasAlreadyOpen = false;
             var doc = StartNew();
             doc.ReadFile(filePath, new FileReadOptions { OpenMode = true });
-            FinishOpen(doc, filePath);
+            FinishOpen(doc);
             return doc;
         }
 
@@ -147,10 +145,10 @@ namespace Rhino
             return ActiveDoc;
         }
 
-        static void FinishOpen(RhinoDoc doc, string fileName)
+        static void FinishOpen(RhinoDoc doc)
         {
             Panels.OpenDocument(doc);
-            Events.Raise(EndOpenDocumentInitialViewUpdate, doc, new DocumentOpenEventArgs(doc, fileName, false));
+            Events.Raise(EndOpenDocumentInitialViewUpdate, doc, new DocumentOpenEventArgs(doc));
         }
 
         /// <summary>Saves the clipping planes and every plug-in's chunk, in the stand-in's own format.</summary>

@@ -93,7 +93,6 @@ namespace Rhino.UI
         internal MouseCallbackEventArgs(RhinoView view, Point point) { View = view; ViewportPoint = point; }
         public RhinoView View { get; }
         public Point ViewportPoint { get; }
-        public bool Cancel { get; set; }
     }
 
     public abstract class MouseCallback
