@@ -346,9 +346,10 @@ namespace Cephalopod.Form
 
         void ParseQuery()
         {
-            // Cleared first so a failure in parsing cannot make the idle loop repeat the same
-            // query.
+            // Cleared first so a failure in parsing cannot make the idle loop, or a later page
+            // load, repeat the same query.
             RunParseQuery = false;
+            path = null;
             if (query.StartsWith("?"))
             {
                 var q = query.Substring(1);

@@ -100,6 +100,14 @@ namespace Cephalopod.Tests
         }
 
         [Fact]
+        public void APageReloadDoesNotRepeatTheLastMessage()
+        {
+            var rhino = OpenPanel();
+            rhino.Run("ceph:lensing?savecurrentview=1", "Layout Sheet C", "SetActiveViewport Perspective");
+            Assert.Single(SavedViewIds(rhino));
+        }
+
+        [Fact]
         public void RestoreSavedViewBringsBackCameraProjectionGateAndLens()
         {
             var rhino = OpenPanel();
