@@ -78,6 +78,9 @@ namespace Cephalopod
             RhinoDoc.DeleteRhinoObject += OnDeleteRhinoObject;
             RhinoDoc.UndeleteRhinoObject += OnUndeleteRhinoObject;
             RhinoDoc.ModifyObjectAttributes += OnModifyObjectAttributes;
+            RhinoDoc.SelectObjects += OnSelectObjects;
+            RhinoDoc.DeselectObjects += OnDeselectObjects;
+            RhinoDoc.DeselectAllObjects += OnDeselectAllObjects;
             RhinoView.SetActive += OnChangeActiveViewport;
             RhinoView.Modified += OnChangeActiveViewport;
             Rhino.Commands.Command.EndCommand += OnCommandCalled;
@@ -119,6 +122,39 @@ namespace Cephalopod
             {
                 ObjectAttributesModified = true;
                 ObjectsWithAttributeModified.Add(new object[] { ((ModelComponent)e.RhinoObject).Id, e.NewAttributes.Name, e.OldAttributes.Name });
+            }
+        }
+
+        private void OnSelectObjects(object sender, RhinoObjectSelectionEventArgs e)
+        {
+            SendClippingSelectionStates(e.RhinoObjects, true);
+        }
+
+        private void OnDeselectObjects(object sender, RhinoObjectSelectionEventArgs e)
+        {
+            SendClippingSelectionStates(e.RhinoObjects, false);
+        }
+
+        private void OnDeselectAllObjects(object sender, RhinoDeselectAllObjectsEventArgs e)
+        {
+            //if we have a panel, clear the selected state of every clipping plane on it
+            FormSections sectionPanel = PanelManager.GetPanel<FormSections>() as FormSections;
+            if (sectionPanel != null)
+            {
+                sectionPanel.SendClearAllClippingPlaneSelections();
+            }
+        }
+
+        private void SendClippingSelectionStates(RhinoObject[] objects, bool selected)
+        {
+            //if we have a panel, send each clipping plane's selected state to it
+            FormSections sectionPanel = PanelManager.GetPanel<FormSections>() as FormSections;
+            if (sectionPanel == null)
+                return;
+
+            foreach (ClippingPlaneObject clipObj in objects.OfType<ClippingPlaneObject>())
+            {
+                sectionPanel.SendClippingSelectionStateToWebview(clipObj, selected);
             }
         }
 

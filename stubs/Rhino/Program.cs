@@ -105,6 +105,11 @@ namespace RhinoHost
                     return named.CommitChanges() ? Result.Success : Result.Failure;
                 case "select":
                     return Doc.Objects.Select(FindObject(args)?.Id ?? Guid.Empty) ? Result.Success : Result.Nothing;
+                case "deselect":
+                    return Doc.Objects.Select(FindObject(args)?.Id ?? Guid.Empty, false) ? Result.Success : Result.Nothing;
+                case "selnone":
+                    Doc.Objects.UnselectAll();
+                    return Result.Success;
                 case "delete":
                     return Doc.Objects.Delete(FindObject(args)?.Id ?? Guid.Empty, true) ? Result.Success : Result.Nothing;
                 case "undo":

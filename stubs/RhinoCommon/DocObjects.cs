@@ -178,6 +178,14 @@ namespace Rhino.DocObjects
         public RhinoObject NewRhinoObject { get; }
     }
 
+    public class RhinoObjectSelectionEventArgs : EventArgs
+    {
+        public RhinoObjectSelectionEventArgs(RhinoObject[] objects) { RhinoObjects = objects; }
+        public RhinoObject[] RhinoObjects { get; }
+    }
+
+    public class RhinoDeselectAllObjectsEventArgs : EventArgs { }
+
     public class RhinoModifyObjectAttributesEventArgs : EventArgs
     {
         public RhinoModifyObjectAttributesEventArgs(RhinoObject obj, ObjectAttributes oldAttributes, ObjectAttributes newAttributes)
@@ -252,12 +260,24 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
-        public bool Select(Guid objectId)
+        /// <summary>Selects or deselects an object; a change of its state fires SelectObjects or DeselectObjects.</summary>
+        public bool Select(Guid objectId, bool select = true)
         {
             var obj = Find(objectId);
             if (obj == null) return false;
-            obj.Selected = true;
+            if (obj.Selected != select)
+            {
+                obj.Selected = select;
+                RhinoDoc.OnSelect(obj, select);
+            }
             return true;
+        }
+
+        /// <summary>Deselects every object and fires DeselectAllObjects.</summary>
+        public void UnselectAll()
+        {
+            foreach (var obj in _objects) obj.Selected = false;
+            RhinoDoc.OnDeselectAll(Document);
         }
     }
 }

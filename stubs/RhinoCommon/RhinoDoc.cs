@@ -103,6 +103,9 @@ namespace Rhino
         public static event EventHandler<RhinoObjectEventArgs> UndeleteRhinoObject;
         public static event EventHandler<RhinoReplaceObjectEventArgs> ReplaceRhinoObject;
         public static event EventHandler<RhinoModifyObjectAttributesEventArgs> ModifyObjectAttributes;
+        public static event EventHandler<RhinoObjectSelectionEventArgs> SelectObjects;
+        public static event EventHandler<RhinoObjectSelectionEventArgs> DeselectObjects;
+        public static event EventHandler<RhinoDeselectAllObjectsEventArgs> DeselectAllObjects;
 
         internal static void OnAdd(RhinoObject obj) => Events.Raise(AddRhinoObject, obj.Document, new RhinoObjectEventArgs(obj));
         internal static void OnDelete(RhinoObject obj) => Events.Raise(DeleteRhinoObject, obj.Document, new RhinoObjectEventArgs(obj));
@@ -110,6 +113,9 @@ namespace Rhino
         internal static void OnReplace(RhinoObject obj) => Events.Raise(ReplaceRhinoObject, obj.Document, new RhinoReplaceObjectEventArgs(obj, obj));
         internal static void OnModifyAttributes(RhinoObject obj, ObjectAttributes oldAttributes, ObjectAttributes newAttributes) =>
             Events.Raise(ModifyObjectAttributes, obj.Document, new RhinoModifyObjectAttributesEventArgs(obj, oldAttributes, newAttributes));
+        internal static void OnSelect(RhinoObject obj, bool selected) =>
+            Events.Raise(selected ? SelectObjects : DeselectObjects, obj.Document, new RhinoObjectSelectionEventArgs(new[] { obj }));
+        internal static void OnDeselectAll(RhinoDoc doc) => Events.Raise(DeselectAllObjects, doc, new RhinoDeselectAllObjectsEventArgs());
 
         /// <summary>
         /// A new document from the default template: Top, Front, Right (parallel) and Perspective

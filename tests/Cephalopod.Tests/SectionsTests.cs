@@ -50,6 +50,18 @@ namespace Cephalopod.Tests
         }
 
         [Fact]
+        public void SelectingPlanesInRhinoReachesThePage()
+        {
+            var rhino = WithPanel(out string id);
+            Assert.Contains($"UpdateClippingPlaneSelectedState({{\"guid\":\"{id}\",\"Selected\":\"True\"}});", rhino.Run("Select Cut"));
+            Assert.Contains($"UpdateClippingPlaneSelectedState({{\"guid\":\"{id}\",\"Selected\":\"False\"}});", rhino.Run("Deselect Cut"));
+            Assert.Contains("ClearAllClippingPlaneSelectedState();", rhino.Run("Select Cut", "SelNone"));
+            string none = rhino.Run("Select Porch");
+            Assert.DoesNotContain("SelectedState", none);
+            Assert.DoesNotContain("Exception", none);
+        }
+
+        [Fact]
         public void NewNameRenamesThePlaneAsATextDot()
         {
             var rhino = WithPanel(out string id);
