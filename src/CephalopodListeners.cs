@@ -113,7 +113,11 @@ namespace Cephalopod
 
         private void OnReplaceRhinoObject(object sender,RhinoReplaceObjectEventArgs e)
         {
-            ObjectModified = true;
+            //only a clipping plane's replace sets the flag, as only its delete clears it again
+            if (e.NewRhinoObject is ClippingPlaneObject)
+            {
+                ObjectModified = true;
+            }
         }
 
         private void OnModifyObjectAttributes(object sender, RhinoModifyObjectAttributesEventArgs e)

@@ -37,7 +37,7 @@ namespace Cephalopod.Dialogs
             // Parameter is matched case-insensitively, but Value is passed through unchanged.
             switch (Parameter.ToLower()){
                 case "newname":
-                   if ( ObjectToActOn != null ) NewClippingName (clippingPlane, Value);
+                   if ( clippingPlane != null ) NewClippingName (clippingPlane, Value);
                    break;
 
                  case "newdepth":
@@ -54,7 +54,7 @@ namespace Cephalopod.Dialogs
 
                 case "enableclipping":
                     RhinoView currView= FilmViewport.Instance.SelectedRhinoView;
-                    if ( currView != null ){
+                    if ( currView != null && clippingPlane != null ){
                         RhinoApp.WriteLine("Enabling Clipping Plane");
                         EnableClippingPlane(clippingPlane, Value, currView.ActiveViewport);
                     }
@@ -71,7 +71,7 @@ namespace Cephalopod.Dialogs
                     break;
 
                 case "setview":
-                    SetViewToClipping(clippingPlane);
+                    if ( clippingPlane != null ) SetViewToClipping(clippingPlane);
                      break;
                 
                 case "loaddocclippings":
@@ -142,6 +142,7 @@ namespace Cephalopod.Dialogs
         
         private void SetViewToClipping(ClippingPlaneObject clippingPlane ){
             RhinoView currView= FilmViewport.Instance.SelectedRhinoView;
+            if ( currView == null ) return;
             RhinoViewport currViewport = currView.ActiveViewport;
             ViewportType viewportType = currView.ActiveViewport.ViewportType;
             // Modeling and detail viewports are both aligned directly to the plane.
@@ -272,6 +273,12 @@ namespace Cephalopod.Dialogs
                 
                 }
                 detail.CommitChanges();
+
+                DisplayModeDescription displayMode = DisplayModeDescription.FindByName(displayModeName);
+                if ( displayMode != null && detail.Viewport.DisplayMode.Id != displayMode.Id ){
+                    detail.Viewport.DisplayMode = displayMode;
+                    detail.CommitViewportChanges();
+                }
 
                 // The detail viewport is clipped only after every change to it has been committed.
                 EnableClippingPlane(clippingPlane, "enable", detail.Viewport);

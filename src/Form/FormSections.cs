@@ -105,21 +105,22 @@ namespace Cephalopod.Form
         /// </summary>
         private void AssignHandlers()
         {
+            // Released first, so a PanelShown after the constructor adds each handler once.
+            ReleaseHandlers();
             SectionsWebView.DocumentLoading += OnSectionsWebviewDocumentLoading;
             SectionsWebView.DocumentLoaded += OnSectionsWebviewDocumentLoaded;
-            // The idle handler is never removed, and PanelShown subscribes it again, so it can run
-            // more than once per tick.
             RhinoApp.Idle += OnRhinoIdle;
 
         }
 
         /// <summary>
-        /// Release Document Loading and Document Loaded Handlers.
+        /// Release Document Loading, Document Loaded and Idle Handlers.
         /// </summary>
         private void ReleaseHandlers()
         {
             SectionsWebView.DocumentLoading -= OnSectionsWebviewDocumentLoading;
             SectionsWebView.DocumentLoaded -= OnSectionsWebviewDocumentLoaded;
+            RhinoApp.Idle -= OnRhinoIdle;
         }
 
         /// <summary>

@@ -53,13 +53,13 @@ namespace Cephalopod.Form
                     }
                     return;
                 case "newname":
-                    if (ObjectToActOn == null)
+                    if (clippingPlane == null)
                         return;
-                    // ObjectToActOn is checked for null, not clippingPlane, so a non-clipping
-                    // object reaching here makes clippingPlane null.
                     NewClippingName(clippingPlane, Value);
                     return;
                 case "setview":
+                    if (clippingPlane == null)
+                        return;
                     SetViewToClipping(clippingPlane);
                     return;
                 case "enableclipping":
@@ -70,6 +70,8 @@ namespace Cephalopod.Form
                     EnableClippingPlane(clippingPlane, Value, currView.ActiveViewport);
                     return;
                 case "deleteclipping":
+                    if (clippingPlane == null)
+                        return;
                     DeleteClippingPlane(clippingPlane);
                     return;
                 case "createdetail":

@@ -151,6 +151,20 @@ namespace Cephalopod.Tests
         }
 
         [Fact]
+        public void MessagesForAnObjectThatIsNoPlaneLeaveItAndTheNextPlaneIsListed()
+        {
+            var rhino = WithPanel(out string id);
+            rhino.Run("Layout", $"ceph:sections?guid={id}&createdetail=Full%20Size%2CShaded", "0,0", "200,100", "SetActiveViewport Perspective");
+            string detail = rhino.Eval(() => RhinoDoc.ActiveDoc.Objects.OfType<DetailViewObject>().Single().Id.ToString());
+
+            string page = rhino.Run($"ceph:sections?guid={detail}&newname=Plan", $"ceph:sections?guid={detail}&setview=1", $"ceph:sections?guid={detail}&deleteclipping=1");
+            Assert.DoesNotContain("Exception", page);
+            Assert.Equal("Cut", rhino.Eval(i => RhinoDoc.ActiveDoc.Objects.Find(new Guid(i)).Attributes.Name, detail));
+            // The detail's changes do not keep a new plane out of the table.
+            Assert.Contains("CreateDraftingPlaneStrip({\"name\":\"Second\"", rhino.Run("ClippingPlane Second"));
+        }
+
+        [Fact]
         public void ListenerKeepsTableAndPageInStepWithTheDocument()
         {
             var rhino = Session.Start();
