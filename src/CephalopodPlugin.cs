@@ -85,7 +85,7 @@ namespace Cephalopod
                 byte[] bytes = archive.ReadByteArray();
                 CephalopodPluginData pData;
                 //Deserialize our document data from the byte array
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new CephalopodPluginDataBinder() };
                 using (MemoryStream stream = new MemoryStream(bytes))
                 {
                     pData = (CephalopodPluginData)formatter.Deserialize(stream);
@@ -180,6 +180,22 @@ namespace Cephalopod
             }
         }
     }
+    /// <summary>
+    /// Lets the document's data chunk name only the types that CephalopodPluginData holds; any
+    /// other type stops the read.
+    /// </summary>
+    internal class CephalopodPluginDataBinder : SerializationBinder
+    {
+        static readonly Type[] AllowedTypes = { typeof(CephalopodPluginData), typeof(FilmGate), typeof(SavedView), typeof(SavedView[]), typeof(Rhino.Geometry.Point3d), typeof(Rhino.Geometry.Vector3d), typeof(Guid) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type type in AllowedTypes)
+                if (type.FullName == typeName) return type;
+            throw new SerializationException("Unexpected type in Cephalopod data: " + typeName);
+        }
+    }
+
     [Serializable]
     internal class CephalopodPluginData {
 

@@ -44,9 +44,10 @@ namespace Cephalopod
             {
                 return "\"" + HandleSpecialCharacters(strValue) + "\"";
             }
-            else if (value is IEnumerable<object> objEnumerable)
+            else if (value is IEnumerable objEnumerable)
             {
-                var arrayValues = objEnumerable.Select(item => GetValueAsString(item));
+                // Any sequence, a list of doubles included, is written as an array.
+                var arrayValues = objEnumerable.Cast<object>().Select(item => GetValueAsString(item));
                 return "[" + string.Join(",", arrayValues) + "]";
             }
             else if (value is Array arr)
@@ -90,8 +91,10 @@ namespace Cephalopod
 
         private static string HandleSpecialCharacters(string input)
         {
-            // Quotes, newlines, returns and tabs are escaped. Backslashes are left as they are.
+            // Backslashes, quotes, newlines, returns and tabs are escaped; backslashes first, so
+            // the escapes added after them are not doubled.
             return input.Replace(" ", " ")
+                        .Replace("\\", "\\\\")
                         .Replace("\"", "\\\"")
                         .Replace("\n", "\\n")
                         .Replace("\r", "\\r")

@@ -160,8 +160,11 @@ namespace Cephalopod.CamLens
                         return filmGate;
                    }
                   
-                   RemoveSavedFilmGate( gatetomatch);
-                   return filmGate;
+                   if (!CheckName)
+                   {
+                        RemoveSavedFilmGate( gatetomatch);
+                        return filmGate;
+                   }
                }
             }
             

@@ -126,15 +126,14 @@ namespace Cephalopod.CamLens
             if (baseView.MainViewport.ViewportType == ViewportType.StandardModelingViewport)
             {
 
-                // ViewportFilmgate is still null here, so MakeConvertedLensFromRhinolens returns 0
-                // and the initial lens length reads 0 until UpdateFilmViewFromViewport runs.
-                CurrentFilmGateLensLength = MakeConvertedLensFromRhinolens(baseView.ActiveViewport.Camera35mmLensLength);
-
                 ViewportWidth = baseView.ActiveViewport.Size.Width;
                 ViewportHeight = baseView.ActiveViewport.Size.Height;
                 ViewportAspectRatio = GetViewportAspectRatio(baseView.ActiveViewport);
 
                 ViewportFilmgate = MakeRhinoViewportFilmGate(baseView.ActiveViewport, ViewportAspectRatio);               
+
+                // Converted once the gate exists, so the initial lens length is the real one.
+                CurrentFilmGateLensLength = MakeConvertedLensFromRhinolens(baseView.ActiveViewport.Camera35mmLensLength);
 
                 SetLetterBoxOrientation();
 
@@ -183,10 +182,11 @@ namespace Cephalopod.CamLens
                     }
                     else
                     {
-                        // For a portrait viewport the ratio is below 1, so this second dimension
-                        // is the shorter one, e.g. 0.56 gives 24 x 13.44.
-                        ViewportFilmgate.SetGateDims(24, 24 * ViewportAspectRatio);
+                        // For a portrait viewport the ratio is below 1, so the height is the
+                        // longer side, e.g. 0.75 gives 24 x 32.
+                        ViewportFilmgate.SetGateDims(24, 24 / ViewportAspectRatio);
                     }
+                    ViewportFilmgate.IsVertical = ViewportWidth < ViewportHeight;
 
                     UpdateFilmViewLetterbox();
                 }
@@ -223,7 +223,7 @@ namespace Cephalopod.CamLens
             }
             else
             {
-                return new FilmGate(24, 24 * aspectRatio, Name, Name, true);
+                return new FilmGate(24, 24 / aspectRatio, Name, Name, true);
             }
         }
 
@@ -446,9 +446,9 @@ namespace Cephalopod.CamLens
 
             if (ViewportFilmgate != null && targetfilmgate != null)
             {
-                // Always uses width, unlike the inverse which uses height for vertical gates, so
-                // the two conversions differ for portrait views.
-                var multiplier = ViewportFilmgate.Width / targetfilmgate.Width;
+                // The inverse of MakeRhinoLensFromConvertedLens: width for landscape gates, height
+                // for vertical ones.
+                var multiplier = ViewportFilmgate.IsVertical ? ViewportFilmgate.Height / targetfilmgate.Height : ViewportFilmgate.Width / targetfilmgate.Width;
                 return Math.Round(rhinoLens / multiplier, 2);
             }
             else

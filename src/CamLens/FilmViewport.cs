@@ -80,7 +80,7 @@ namespace Cephalopod.CamLens
             }
             
              _aspectratio = GetViewportAspectRatio(value.ActiveViewport);
-            // Built from the ratio calculated just above, so the ratio has to be worked out first.
+            // Built from the same viewport, so the gate and the ratio above agree.
             SelectedViewportFilmgate = GetRhinoViewportFilmGate(value.ActiveViewport);
             
             ViewClippingPlaneGuids =GetViewClippingPlanes(value.ActiveViewportID);
@@ -119,7 +119,7 @@ namespace Cephalopod.CamLens
                currView.Size = new Size(currViewWidth, newViewPortHeight );
                  // Reselects the view so the ratio and gate are worked out again from the new
                  // size.
-                 SelectedRhinoView = RhinoDoc.ActiveDoc.Views.ActiveView;
+                 SelectedRhinoView = currView;
             } else {
                 RhinoApp.WriteLine("Vertical Viewports Not Yet Implmented");
             }
@@ -145,6 +145,7 @@ namespace Cephalopod.CamLens
         {
             if ( savedView == null ) return;
             RhinoView view = SelectedRhinoView;
+            if ( view == null ) return;
             RhinoViewport viewport = view.ActiveViewport;
             viewport.SetCameraLocations(savedView.CameraTarget, savedView.CameraPosition);
             viewport.CameraUp = savedView.CameraUp;
@@ -164,9 +165,10 @@ namespace Cephalopod.CamLens
             FilmGate currentFilmGate = CamLensTracking.Instance.DesiredFilmGate;
             if (SelectedViewportFilmgate!= null  && currentFilmGate !=null){
                 // Converts a Rhino 35mm lens to the chosen camera: a 36 mm viewport gate and a 24
-                // mm camera gate give a factor of 1.5, so 75 becomes 50. Returns 0 if either gate
-                // is missing.
-                double convertedlensFactor = (SelectedViewportFilmgate.Width / currentFilmGate.Width);
+                // mm camera gate give a factor of 1.5, so 75 becomes 50. Upright gates are matched
+                // on height, as in MakeRhinoLensFromConvertedLens. Returns 0 if either gate is
+                // missing.
+                double convertedlensFactor = SelectedViewportFilmgate.IsVertical ? (SelectedViewportFilmgate.Height / currentFilmGate.Height) : (SelectedViewportFilmgate.Width / currentFilmGate.Width);
                 double newlenslength= Math.Round((rhinolens / convertedlensFactor), 2); 
                 return newlenslength;
             }
@@ -261,12 +263,13 @@ namespace Cephalopod.CamLens
         {
             
             
-            // Uses the cached AspectRatio rather than this viewport's own size, so the result
-            // depends on which view was selected last.
+            // Uses this viewport's own ratio, so a view other than the selected one gets its own
+            // gate.
+            double aspectRatio = GetViewportAspectRatio(viewport);
             if (viewport.Size.Width > viewport.Size.Height){
-               return new FilmGate(( 24 * AspectRatio), 24, "ViewportFilmGate", "ViewportFilmGate", true);
+               return new FilmGate(( 24 * aspectRatio), 24, "ViewportFilmGate", "ViewportFilmGate", true);
             } else {
-                return new FilmGate(24, ( 24 / AspectRatio), "ViewportFilmGate", "ViewprtFilmGate", true);
+                return new FilmGate(24, ( 24 / aspectRatio), "ViewportFilmGate", "ViewprtFilmGate", true);
             }
         }
 

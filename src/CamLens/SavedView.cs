@@ -68,7 +68,7 @@ namespace Cephalopod.CamLens
             CameraTarget = savedview.CameraTarget;
             CameraUp = savedview.CameraUp;
             CameraDirection = savedview.CameraDirection;
-          
+            Rotation = savedview.Rotation;
         }
 
         /// <summary>

@@ -73,6 +73,8 @@ namespace Cephalopod.Dialogs
             // Backslashes become forward slashes so the Windows path can build a file Uri.
             var url = htmlfile.Replace("\\", "/");
             
+            // Cleared until the new page reports it has loaded, so no state goes to the old page.
+            IndexLoaded = false;
             LensingWebView.Url = new Uri(url);
             CurrentLensingInterfaceState = LensingInterfaceStates.Lensing;
             this.Content = LensingWebView;
@@ -99,6 +101,7 @@ namespace Cephalopod.Dialogs
         }
         private void AssignHandlers()
         {
+            ReleaseHandlers();
             LensingWebView.DocumentLoading += OnLensingWebviewDocumentLoading;
             LensingWebView.DocumentLoaded += OnLensingWebviewDocumentLoaded;
             RhinoApp.Idle += OnRhinoIdle;
@@ -108,6 +111,7 @@ namespace Cephalopod.Dialogs
         {
             LensingWebView.DocumentLoading -= OnLensingWebviewDocumentLoading;
             LensingWebView.DocumentLoaded -= OnLensingWebviewDocumentLoaded;
+            RhinoApp.Idle -= OnRhinoIdle;
         }
 
         /// <summary>
@@ -362,6 +366,7 @@ namespace Cephalopod.Dialogs
         private void ParseQuery()
         {
             RunParseQuery = false;
+            path = null;
 
             // Expects a query like "?guid=…&key=value"; the guid part goes with each other part
             // rather than being handled alone.
@@ -420,15 +425,15 @@ namespace Cephalopod.Dialogs
         {
             RhinoApp.WriteLine("Showing Lens Panel");
             PanelVisible = true;
-            // Handlers are added again on every show, so each one has to be removed before the
-            // next show or it fires more than once.
+            // AssignHandlers releases the handlers first, so a show after the constructor does not
+            // add them twice.
             AssignHandlers();
         }
         public void PanelHidden(uint documentSerialNumber, ShowPanelReason reason)
         {
             RhinoApp.WriteLine("Hiding Lens Panel");
             PanelVisible = false;
-            // Only the webview handlers are removed; the Idle handler stays attached.
+            // The webview and Idle handlers are removed until the panel is shown again.
             ReleaseHandlers();
         }
         public void PanelClosing(uint documentSerialNumber, bool onCloseDocument)

@@ -63,6 +63,8 @@ namespace Cephalopod.Form
             // Backslashes are turned into forward slashes so the local path can be built into a
             // Uri.
             var baseUrl = Path.Combine(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), subdirect), filename).Replace("\\", "/");
+            // Cleared until the new page reports it has loaded, so no state goes to the old page.
+            IndexLoaded = false;
             LensingWebView.Url = new Uri(baseUrl);
             CurrentLensingInterfaceState = LensingInterfaceStates.Lensing;
             Content = LensingWebView;
@@ -82,12 +84,12 @@ namespace Cephalopod.Form
 
         
         /// <summary>
-        /// Called both from the constructor and on every PanelShown, so the web view and idle
-        /// handlers can be added more than once. ReleaseHandlers removes only the web view
-        /// handlers.
+        /// Called both from the constructor and on every PanelShown; the handlers are released
+        /// first, so each is added once. ReleaseHandlers removes the web view and idle handlers.
         /// </summary>
         void AssignHandlers()
         {
+            ReleaseHandlers();
             LensingWebView.DocumentLoading += OnLensingWebviewDocumentLoading;
             LensingWebView.DocumentLoaded += OnLensingWebviewDocumentLoaded;
             RhinoApp.Idle += OnRhinoIdle;
@@ -97,6 +99,7 @@ namespace Cephalopod.Form
         {
             LensingWebView.DocumentLoading -= OnLensingWebviewDocumentLoading;
             LensingWebView.DocumentLoaded -= OnLensingWebviewDocumentLoaded;
+            RhinoApp.Idle -= OnRhinoIdle;
         }
 
         public void SetLensingInitialStates()
@@ -172,7 +175,8 @@ namespace Cephalopod.Form
                 return;
 
             var cams = CamLensTracking.Instance;
-            var asp = cams.ActiveFilmView.ViewportAspectRatio;
+            // A detail has no film view of its own, and then nothing is sent.
+            var asp = cams.ActiveFilmView?.ViewportAspectRatio ?? 0;
 
             if (asp > 0)
             {
@@ -417,9 +421,9 @@ namespace Cephalopod.Form
             // The panel switches to the layout page when the main viewport is not a standard
             // modelling one, the active viewport is not a detail, and the layout page is not
             // already showing.
-            if(RhinoDoc.ActiveDoc is not null)
+            if(RhinoDoc.ActiveDoc is not null && CamLensTracking.Instance.ActiveRhinoView is not null)
             {
-                // This assumes ActiveRhinoView is not null whenever a document is open.
+                // With a detail active there is no tracked view, and the page stays as it is.
                 ViewportType activeVpType =  CamLensTracking.Instance.ActiveRhinoView.MainViewport.ViewportType;
                 ViewportType actualVpType = CamLensTracking.Instance.ActiveRhinoView.ActiveViewport.ViewportType;
                 if(activeVpType != ViewportType.StandardModelingViewport 

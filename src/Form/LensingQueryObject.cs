@@ -118,8 +118,8 @@ namespace Cephalopod.Form
                 if ((object)sv.SavedFilmGate != (object)currentgate)
                 {
                     CamLensTracking.Instance.DesiredFilmGate = sv.SavedFilmGate;
-                    CamLensTracking.Instance.DesiredLensLength = sv.ConvertedLensLength;
                 }
+                CamLensTracking.Instance.DesiredLensLength = sv.ConvertedLensLength;
 
                 // Restore the Saved View
                 FilmView currentfv = CamLensTracking.Instance.ActiveFilmView;
@@ -247,6 +247,10 @@ namespace Cephalopod.Form
             // Every image uses the size of the active view's bounds, truncated to int (for example
             // 1024.7 becomes 1024).
             RhinoView view = CamLensTracking.Instance.ActiveRhinoView;
+            if (view == null)
+            {
+                return;
+            }
             double width = view.Bounds.Width;
             double height = view.Bounds.Height;
 
@@ -283,6 +287,11 @@ namespace Cephalopod.Form
         private void ExportSavedView(SavedView sv, int width, int height, string folder)
         {
             FilmView fv = CamLensTracking.Instance.ActiveFilmView;
+            if (fv == null)
+            {
+                RhinoApp.WriteLine("Couldn't Find FilmView for Active View");
+                return;
+            }
 
             // Restore the Saved View
             fv.RestoreSavedView(sv);
@@ -300,7 +309,7 @@ namespace Cephalopod.Form
                 TransparentBackground = false
             };
 
-            Bitmap bitmap = vc.CaptureToBitmap(fv.WrappedRhinoView);
+            using Bitmap bitmap = vc.CaptureToBitmap(fv.WrappedRhinoView);
 
             if (bitmap != null)
             {

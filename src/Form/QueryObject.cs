@@ -215,13 +215,13 @@ namespace Cephalopod.Form
         /// <returns></returns>
         private static string DecodePercentEncoding(string input)
         {
-            // Each %XX becomes a single code point (00–FF). Multi-byte UTF-8 sequences are not
-            // combined.
-            var regex = new Regex("%[0-9a-fA-F]{2}");
+            // Each run of %XX escapes is decoded as UTF-8, so a multi-byte character such as
+            // %C3%A9 becomes one character.
+            var regex = new Regex("(%[0-9a-fA-F]{2})+");
 
             // Decode percent-encoded characters
             string decodedString = regex.Replace(input, match =>
-                char.ConvertFromUtf32(Convert.ToInt32(match.Value.Substring(1), 16)));
+                Uri.UnescapeDataString(match.Value));
 
             return decodedString;
         }

@@ -37,6 +37,26 @@ namespace Cephalopod.Tests
             Assert.Contains("\"ShortName\":\"Pan Prime\",\"Name\":\"Panavision Spherical\"", page);
             Assert.Contains("SetFilmGateDisplay({\"ShortName\":\"DSLR\",\"Name\":\"DSLR\",\"GateShortNames\":[\"DSLR\",\"Spr 16\",\"Spr 35\",\"35 Acad\",\"Alexa 65\",\"IMAX 70\",\"Custom\"]", page);
             Assert.Contains("ClearAllSavedViews();", page);
+            Assert.Equal(56.39, rhino.Eval(() => CamLensTracking.Instance.ActiveFilmView.CurrentFilmGateLensLength));
+        }
+
+        [Fact]
+        public void AnUprightViewMatchesTheGatesOnItsHeight()
+        {
+            var rhino = Session.Start();
+            rhino.Eval(() =>
+            {
+                var front = RhinoDoc.ActiveDoc.Views.First(v => v.MainViewport.Name == "Front");
+                front.Size = new Size(600, 800);
+                front.ActiveViewport.ChangeToPerspectiveProjection(true, 50);
+                return true;
+            });
+            // A 600 x 800 view has a 24 x 32 mm gate: 50 mm is 37.5 mm on the DSLR gate's 24 mm height.
+            Assert.Contains("SetCurrentLensLength(37.5);", rhino.Run("SetActiveViewport Front", "CephLensPanel"));
+
+            Assert.Contains("SetCurrentLensLength(37.5);", rhino.Run("SetActiveViewport Perspective", "ViewportSize 600 800"));
+            rhino.Run("ceph:lensing?lenslength=35");
+            Assert.Equal(35 * 32 / 24.0, RhinoLens(rhino), 6);
         }
 
         [Fact]
@@ -127,6 +147,12 @@ namespace Cephalopod.Tests
             Assert.Contains("SetCurrentFilmGate({\"ShortName\":\"Spr 35\"", page);
             Assert.Contains("SetCurrentLensLength(35);", page);
             Assert.Equal("Perspective: Perspective, lens 44.89, size 800x600, camera 60,-80,50, target 0,0,0, up 0,0,1, display Shaded", rhino.Run("ViewportProperties").Trim());
+
+            // With the saved gate already current, the saved lens still comes back.
+            rhino.Run("ceph:lensing?lenslength=80");
+            page = rhino.Run($"ceph:lensing?guid={id}&restoresavedview=1");
+            Assert.Contains("SetCurrentLensLength(35);", page);
+            Assert.DoesNotContain("SetCurrentLensLength(80);", page);
         }
 
         [Fact]
@@ -171,6 +197,13 @@ namespace Cephalopod.Tests
             Assert.Equal(new[] { "A.jpg", "B.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             using (var image = Image.FromFile(Path.Combine(folder, "A.jpg")))
                 Assert.Equal(new Size(640, 360), image.Size);
+
+            // A detail has no film view of its own: the panel shows, and nothing is exported from it.
+            rhino.Run("Layout");
+            rhino.Eval(() => ((Rhino.Display.RhinoPageView)RhinoDoc.ActiveDoc.Views.ActiveView).AddDetailView("Plan", new Point2d(0, 0), new Point2d(100, 50), Rhino.Display.DefinedViewportProjection.Perspective) != null);
+            string detail = rhino.Run("SetActiveViewport Plan", "CephLensPanel", "ceph:lensing?exportsavedviews=1");
+            Assert.DoesNotContain("Exception", detail);
+            Assert.Equal(2, Directory.GetFiles(folder).Length);
         }
 
         [Fact]

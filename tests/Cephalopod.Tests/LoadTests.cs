@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Cephalopod.Form;
 using Rhino;
 using Rhino.UI;
@@ -22,6 +24,17 @@ namespace Cephalopod.Tests
             Assert.True(rhino.Eval(() => Panels.GetPanel(FormCamLens.PanelId, RhinoDoc.ActiveDoc) is FormCamLens));
             Assert.True(rhino.Eval(() => Panels.GetPanel(FormSections.PanelId, RhinoDoc.ActiveDoc) is FormSections));
             Assert.Equal(2, rhino.Eval(() => Panels.GetOpenPanelIds().Length));
+        }
+
+        [Fact]
+        public void EachOpenPanelListensToIdleOnceAndAClosedOneNotAtAll()
+        {
+            var rhino = Session.Start();
+            // New closes the document's Sections panel and opens another; the Film Lens panel is one for all.
+            rhino.Run("CephLensPanel", "CephSectionsPanel", "New");
+            Assert.Equal(new[] { "FormCamLens", "FormSections" }, rhino.Eval(() =>
+                ((Delegate)typeof(RhinoApp).GetField("Idle", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).GetInvocationList()
+                    .Select(d => d.Target).OfType<Eto.Forms.Panel>().Select(p => p.GetType().Name).OrderBy(n => n).ToArray()));
         }
 
         [Fact]

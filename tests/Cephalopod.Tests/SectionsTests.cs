@@ -183,6 +183,7 @@ namespace Cephalopod.Tests
             Assert.Contains($"UpdateDraftingPlaneState({{\"guid\":\"{id}\",\"toggle\":\"Enable\"}});", rhino.Run("DisableClippingPlane Plan"));
             Assert.Contains($"UpdateDraftingPlaneState({{\"guid\":\"{id}\",\"toggle\":\"Disable\"}});", rhino.Run("EnableClippingPlane Plan"));
             Assert.Contains($"UpdateDraftingPlaneState({{\"guid\":\"{id}\",\"toggle\":\"Enable\"}});", rhino.Run("SetActiveViewport Right"));
+            Assert.Contains($"UpdateDraftingPlaneName({{\"guid\":\"{id}\",\"name\":\"Level\\\\2\"}});", rhino.Run($"SetObjectName {id} Level\\2"));
         }
     }
 }
