@@ -160,11 +160,10 @@ namespace Cephalopod.CamLens
                         return filmGate;
                    }
                   
-                   if (!CheckName)
-                   {
-                        RemoveSavedFilmGate( gatetomatch);
-                        return filmGate;
-                   }
+                   // With the name check on, a gate of the same size but another name is passed over.
+                   if (CheckName) continue;
+                   RemoveSavedFilmGate( gatetomatch);
+                   return filmGate;
                }
             }
             
