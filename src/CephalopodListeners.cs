@@ -125,7 +125,7 @@ namespace Cephalopod
             if (e.RhinoObject.ObjectType == Rhino.DocObjects.ObjectType.ClipPlane)
             {
                 ObjectAttributesModified = true;
-                ObjectsWithAttributeModified.Add(new object[] { ((ModelComponent)e.RhinoObject).Id, e.NewAttributes.Name, e.OldAttributes.Name });
+                ObjectsWithAttributeModified.Add(new object[] { e.RhinoObject.Id, e.NewAttributes.Name, e.OldAttributes.Name });
             }
         }
 
@@ -215,7 +215,7 @@ namespace Cephalopod
                 if(r.ObjectType == Rhino.DocObjects.ObjectType.ClipPlane)
                 {
                     //check if already exists in table
-                    bool inTable = SectionsTable.Instance.CheckGuidExistsInTable(((ModelComponent)r).Id);
+                    bool inTable = SectionsTable.Instance.CheckGuidExistsInTable(r.Id);
 
                     //this is a clipping plane
                     ClippingPlaneObject clipObj = r as ClippingPlaneObject;
@@ -266,10 +266,10 @@ namespace Cephalopod
                             }
                         }
                         //also check to see if depth was manually changed, if it was, update value
-                        double oldDepth = SectionsTable.Instance.GetDepth(((ModelComponent)clipObj).Id);
+                        double oldDepth = SectionsTable.Instance.GetDepth(clipObj.Id);
                         if (clipObj.ClippingPlaneGeometry.PlaneDepth != oldDepth)
                         {
-                            SectionsTable.Instance.SetDepth(((ModelComponent)clipObj).Id, clipObj.ClippingPlaneGeometry.PlaneDepth);
+                            SectionsTable.Instance.SetDepth(clipObj.Id, clipObj.ClippingPlaneGeometry.PlaneDepth);
                             FormSections sectionPanel3 = PanelManager.GetPanel<FormSections>() as FormSections;
                             if (sectionPanel3 != null)
                                 sectionPanel3.SendClippingPlaneDepthToWebview(clipObj, clipObj.ClippingPlaneGeometry.PlaneDepth);
@@ -489,7 +489,7 @@ namespace Cephalopod
             bool selectedView = false;
 
             Guid[] clippingPlaneGuidsInView = FilmViewport.Instance.ViewClippingPlaneGuids;
-            if (FilmViewport.Instance.ViewClippingPlaneGuids.Contains(((ModelComponent)clip).Id))
+            if (FilmViewport.Instance.ViewClippingPlaneGuids.Contains(clip.Id))
             {
                 selectedView = true;
             }

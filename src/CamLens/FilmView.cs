@@ -249,7 +249,7 @@ namespace Cephalopod.CamLens
                 // Bars top and bottom: the picture height is width over target ratio, e.g. 1000
                 // wide at 2.0 gives 500, so with 800 high each bar is 150.
                 int minorDim = FindLetterboxMinorDim(ViewportWidth);
-                int offset = (int)((ViewportHeight - minorDim) / 2);
+                int offset = (ViewportHeight - minorDim) / 2;
                 SetBarDims(offset);
             }
 
@@ -258,7 +258,7 @@ namespace Cephalopod.CamLens
                 // Every non-Horizontal case lands here, Equal included, but SetBarDims then
                 // changes nothing for Equal, so old bars remain.
                 int minorDim = FindLetterboxMinorDim(ViewportHeight);
-                int offset = (int)((ViewportWidth - minorDim) / 2);
+                int offset = (ViewportWidth - minorDim) / 2;
                 SetBarDims(offset);
             }
 
@@ -346,11 +346,11 @@ namespace Cephalopod.CamLens
             if (ViewportLetterboxOrientation == LetterboxOrientation.Horizontal)
             {
                 // Integer truncation means bars may be up to a pixel thicker than the exact value.
-                return (int)((double)dim / desireAspectRatio);
+                return (int)(dim / desireAspectRatio);
             }
             else
             {
-                return (int)((double)dim * desireAspectRatio);
+                return (int)(dim * desireAspectRatio);
             }
         }
 

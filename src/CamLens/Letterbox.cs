@@ -81,7 +81,7 @@ namespace Cephalopod.CamLens
 
                         // Integer halves: 144/2 and 22/2 give a centre 80 px in from the right and
                         // 19 px down.
-                        PointF center = new PointF((float)(w - buttonMargin - buttonWidth / 2), (float)(buttonMargin + buttonHeight / 2));
+                        PointF center = new PointF(w - buttonMargin - buttonWidth / 2, buttonMargin + buttonHeight / 2);
 
                         e.Display.DrawRoundedRectangle(center, buttonWidth, buttonHeight, buttonHeight/2, Color.Transparent, 0f, buttonFillColor);
                         e.Display.Draw2dText(label, ButtonTextColor,new Point2d(center.X, center.Y), true,12, "Arial" );

@@ -115,7 +115,7 @@ namespace Cephalopod.Form
                 FilmGate currentgate = CamLensTracking.Instance.DesiredFilmGate;
 
                 // Check if the Film Gates are difference and set the current one if needed
-                if ((object)sv.SavedFilmGate != (object)currentgate)
+                if (sv.SavedFilmGate != currentgate)
                 {
                     CamLensTracking.Instance.DesiredFilmGate = sv.SavedFilmGate;
                 }

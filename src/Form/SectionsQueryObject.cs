@@ -273,7 +273,7 @@ namespace Cephalopod.Form
             {
                 RhinoPage pageView = view as RhinoPage;
 
-                string name = ((RhinoObject)clippingPlane).Attributes.Name;
+                string name = clippingPlane.Attributes.Name;
                 if (name == null)
                 {
                     name = "Clipping Plane";
