@@ -488,7 +488,6 @@ namespace Cephalopod
             //check if it's selected
             bool selectedView = false;
 
-            Guid[] clippingPlaneGuidsInView = FilmViewport.Instance.ViewClippingPlaneGuids;
             if (FilmViewport.Instance.ViewClippingPlaneGuids.Contains(clip.Id))
             {
                 selectedView = true;

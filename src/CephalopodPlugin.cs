@@ -153,7 +153,7 @@ namespace Cephalopod
 
         private void OnCloseDocument(object sender, DocumentEventArgs e)
         {
-            bool clearedSaved = SavedView.ClearSavedViews();
+            SavedView.ClearSavedViews();
             CamLensTracking.Instance.ResetFilmGateToDefault();
 
             SectionsTable.Instance.ClearTable();

@@ -54,7 +54,6 @@ namespace Cephalopod
             {
                 if (arr.Length > 0)
                 {
-                    var elementType = arr.GetValue(0).GetType();
                     var arrayValues = arr.Cast<object>().Select(item => GetValueAsString(item));
                     return "[" + string.Join(",", arrayValues) + "]";
                 }
@@ -93,8 +92,7 @@ namespace Cephalopod
         {
             // Backslashes, quotes, newlines, returns and tabs are escaped; backslashes first, so
             // the escapes added after them are not doubled.
-            return input.Replace(" ", " ")
-                        .Replace("\\", "\\\\")
+            return input.Replace("\\", "\\\\")
                         .Replace("\"", "\\\"")
                         .Replace("\n", "\\n")
                         .Replace("\r", "\\r")

@@ -33,7 +33,6 @@ namespace Cephalopod
         {
             String lens = CamLensTracking.Instance.DesiredLensLength.ToString();
             FilmGate fg = CamLensTracking.Instance.DesiredFilmGate;
-            string[] filmgateNames = FilmGate.GetAllFilmGates().Select(gate => gate.Name).ToArray();
             RhinoApp.WriteLine($"Film Gate: {fg.Name} (W:{fg.Width} H:{fg.Height}); Lens: {lens}");
             return Result.Success;
         }

@@ -24,8 +24,6 @@ namespace Cephalopod.Commands
         {
             var lens = CamLensTracking.Instance.DesiredLensLength.ToString();
             var gate = CamLensTracking.Instance.DesiredFilmGate;
-            // Builds the list of all gate names, which is not printed.
-            var allgates = FilmGate.GetAllFilmGates().Select(gate => gate.Name).ToArray();
             RhinoApp.WriteLine($"Film Gate: {gate.Name} (W:{gate.Width} H:{gate.Height}); Lens: {lens}");
 
             return Result.Success;

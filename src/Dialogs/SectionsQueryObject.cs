@@ -124,7 +124,7 @@ namespace Cephalopod.Dialogs
                 clippingplane.AddClipViewport(currViewport, true);//Enable in Current Viewport
                 instateInGui = true;
                 } else {
-                bool removed = clippingplane.RemoveClipViewport(currViewport, true);
+                clippingplane.RemoveClipViewport(currViewport, true);
                 instateInGui = false;
                 }
                 // The panel is told the new state so its checkbox matches; nothing is sent when

@@ -87,7 +87,6 @@ namespace Cephalopod.Presets
 
         public string[] GetAllDisplayScales()
         {
-            string[] asdall = DetailScales.Select(scale => scale.DisplayScale).ToArray();
             return DetailScales.Select(scale => scale.DisplayScale).ToArray();
         }
 
