@@ -41,7 +41,7 @@ namespace Cephalopod
             Rhino.UI.Panels.RegisterPanel(this, typeof(FormCamLens), "Film Lens", Properties.Resources.Ceph_Logo_01,PanelType.System);
 
             //create the clipping planes
-            SectionsTable test = SectionsTable.Instance;
+            SectionsTable sectionsTable = SectionsTable.Instance;
 
             //create the presets before the lens tracking reads them, then switch the letterbox conduit on
             CamLensPresets presets = CamLensPresets.Instance;

@@ -89,17 +89,17 @@ namespace Cephalopod.CamLens
 
                     if (e.Viewport.IsPerspectiveProjection)
                     {
-                        string buttonlabel = match.CurrentFilmGateLensLength.ToString() + "mm";
+                        string lensLengthLabel = match.CurrentFilmGateLensLength.ToString() + "mm";
                         // The lens label moves left by the button width when the button is shown
                         // so the two do not overlap.
-                        int numericallabel = w - buttonMargin - lensLengthOffset;
+                        int lensLengthLabelX = w - buttonMargin - lensLengthOffset;
                         if (hasAspectRatio)
                         {
-                            numericallabel -= buttonWidth;
+                            lensLengthLabelX -= buttonWidth;
                         }
-                        Point2d location = new Point2d(numericallabel, buttonMargin + buttonHeight / 2);
+                        Point2d location = new Point2d(lensLengthLabelX, buttonMargin + buttonHeight / 2);
 
-                        e.Display.Draw2dText(buttonlabel, ButtonTextColor, location, true, 16, "Arial");
+                        e.Display.Draw2dText(lensLengthLabel, ButtonTextColor, location, true, 16, "Arial");
 
                     }
                 }

@@ -128,9 +128,9 @@ namespace Cephalopod.Form
             var savedViews = SavedView.GetAllSavedViews();
             if (savedViews.Length > 0)
             {
-                foreach(var view1 in savedViews)
+                foreach(var savedView in savedViews)
                 {
-                    SendSavedViewToWebview(view1, false);
+                    SendSavedViewToWebview(savedView, false);
                 }
             }
 

@@ -187,7 +187,7 @@ namespace Cephalopod.Form
         /// <returns></returns>
         public string[] DecodeString(string stringValue)
         {
-            string vreal = DecodePercentEncoding(stringValue);
+            string decodedValue = DecodePercentEncoding(stringValue);
 
             string[] valueArray;
 
@@ -195,14 +195,14 @@ namespace Cephalopod.Form
             
             // This might break if somebody gives us the ability to name saved views with commas...
             // We should avoid this in any way possible
-            if (vreal.Contains(","))
+            if (decodedValue.Contains(","))
             {
                 // Values that contain commas themselves are split apart too.
-                valueArray = vreal.Split(',');
+                valueArray = decodedValue.Split(',');
             }
             else
             {
-                valueArray = new string[] { vreal };
+                valueArray = new string[] { decodedValue };
             }
 
             return valueArray;

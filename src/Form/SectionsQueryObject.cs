@@ -12,8 +12,6 @@ using Rhino.Input.Custom;
 using System;
 using System.Linq;
 
-using RhinoPage = Rhino.Display.RhinoPageView;
-
 // Meant to keep organized in relation to the handlers that I set up
 namespace Cephalopod.Form
 {
@@ -271,7 +269,7 @@ namespace Cephalopod.Form
 
             if (conduit.pt1 != Point3d.Unset && conduit.pt2 != Point3d.Unset)
             {
-                RhinoPage pageView = view as RhinoPage;
+                RhinoPageView pageView = view as RhinoPageView;
 
                 string name = clippingPlane.Attributes.Name;
                 if (name == null)
@@ -356,13 +354,13 @@ namespace Cephalopod.Form
 
             var xf = Transform.PlaneToPlane(Plane.WorldXY, plane);
 
-            var something = local_box.GetCorners();
+            var corners = local_box.GetCorners();
 
             //Source: https://discourse.mcneel.com/t/make-planesurface-clipping-plane/184277/6
-            something[0].Transform(xf);
-            something[6].Transform(xf);
+            corners[0].Transform(xf);
+            corners[6].Transform(xf);
 
-            return (something[0] + something[6]) / 2;
+            return (corners[0] + corners[6]) / 2;
         }
 
         private void UpdateDisplayModes()
