@@ -161,8 +161,7 @@ namespace Cephalopod
 
         private void ResetCamLensPanel(Rhino.RhinoDoc document)
         {
-            Guid uid;
-            System.Guid.TryParse("3D489FD7-C0AF-49A8-AB87-FBA6B891D1DB", out uid);
+            Guid uid = FormCamLens.PanelId;
 
 
             if (uid != System.Guid.Empty)

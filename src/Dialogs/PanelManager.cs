@@ -37,15 +37,14 @@ namespace Cephalopod.Dialogs
         }
        
         /// <summary>
-        /// These ids must match the ids the panel classes were registered under, or the lookup
-        /// returns null.
+        /// Each panel class carries its id in its [Guid] attribute.
         /// </summary>
         private static Guid GetPanelGUID<T>(){
 
             if ( typeof(T) == typeof(FormCamLens) ){
-                return new Guid("3D489FD7-C0AF-49A8-AB87-FBA6B891D1DB");
+                return FormCamLens.PanelId;
             } else if ( typeof(T) == typeof(FormSections) ){
-                return new Guid("80EA83A2-8433-4D76-A419-259AAC16BE12");
+                return FormSections.PanelId;
             } else {
                 return Guid.Empty;
                 }

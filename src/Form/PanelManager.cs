@@ -47,13 +47,12 @@ namespace Cephalopod.Form
         /// <returns></returns>
         private static Guid GetPanelGUID<T>()
         {
-            // These GUIDs must match the [Guid] attributes on the panel classes, or the lookup
-            // returns null.
+            // Each panel class carries its id in its [Guid] attribute.
             if (typeof(T) == typeof(FormCamLens))
-                return new Guid("3D489FD7-C0AF-49A8-AB87-FBA6B891D1DB");
+                return FormCamLens.PanelId;
 
             if (typeof(T) == typeof(FormSections))
-                return new Guid("80EA83A2-8433-4D76-A419-259AAC16BE12");
+                return FormSections.PanelId;
 
             return Guid.Empty;
         }
